@@ -7,9 +7,7 @@ using UnityEngine.UI;
 using Entitas;
 using BrataRen.Framework.SceneAttach;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Services.Audio;
 using BrataRen.Framework.Services.Store;
-using BrataRen.Framework.Utils;
 
 using BrataRen.PaintTower.Analytics;
 using BrataRen.PaintTower.Bus;

@@ -33,9 +33,7 @@ namespace BrataRen.PaintTower{
             {
                 string powerupJson = GameServices.DB.GetString("powerup", string.Empty);
                 powerups = JsonConvert.DeserializeObject<Dictionary<PowerupType, PowerupData>>(powerupJson);
-                // This checks the "rewardtower" key but reads "rewardpowerup", so the read value
-                // may be empty when only the tower key exists.
-                if(GameServices.DB.HasKey("rewardtower")) {
+                if(GameServices.DB.HasKey("rewardpowerup")) {
                     string rewardPowerupJson = GameServices.DB.GetString("rewardpowerup", string.Empty);
 				    rewardTowerPowerups = JsonConvert.DeserializeObject<Dictionary<PowerupType, PowerupData>>(rewardPowerupJson);
                 }else{

@@ -1,0 +1,8 @@
+namespace BrataRen.PaintTower.Entitas {
+
+	public enum PowerupType {
+		HAMMER,
+		FREEZE,
+		MULTIPLAYER_5
+	}
+}
