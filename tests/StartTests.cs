@@ -16,6 +16,8 @@ public class StartTests
             Assert.Contains("lastLevelId \"0/99\"", screen);
             Assert.Contains("highscore \"0\"", screen);
             Assert.Contains("removeAds", screen);
+            // no promo video is downloaded yet: the pick is the one app with a bundled image
+            Assert.Equal("com.example.colorjump", GameServices.CrossPromoManager.GetCurrentCrossPromoData().appID);
         }
     }
 }

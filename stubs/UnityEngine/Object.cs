@@ -71,7 +71,7 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            return other is Object o ? this == o : other is null && destroyed;
+            return ReferenceEquals(this, other);
         }
 
         public override int GetHashCode()
