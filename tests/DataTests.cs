@@ -111,6 +111,19 @@ public class DataTests
     }
 
     [Fact]
+    public void StoredRewardPowerupsAreReadAtLaunchEvenWithoutAStoredRewardTower()
+    {
+        using (var game = new Game())
+        {
+            Assert.False(GameServices.DB.HasKey("rewardtower"));
+            GameServices.DB.SetString("rewardpowerup", "{\"HAMMER\":{\"type\":0,\"count\":4,\"usedPieceIds\":[]}}");
+            game.Relaunch();
+            GameServices.PowerupManager.SetPowerupsToRewardTowerPowerups();
+            Assert.Equal(4, GameServices.PowerupManager.GetPowerupCount(PowerupType.HAMMER));
+        }
+    }
+
+    [Fact]
     public void ScoreIsMultipliedRaisesTheHighScoreAndLevelModeLeavesTheSavedScoresAlone()
     {
         using (var game = new Game())
