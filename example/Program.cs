@@ -105,7 +105,7 @@ public class Host
         {
             screen.Append(menu.IsPopup ? "popup " : "menu ").Append(menu.name).Append('\n');
             screen.Append("  buttons: ").Append(string.Join(", ", Buttons(menu).Select(Describe))).Append('\n');
-            IEnumerable<TextMeshProUGUI> texts = menu.GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.GetComponentsInChildren<Button>().Length == 0 && t.transform.parent.GetComponent<Button>() == null);
+            IEnumerable<TextMeshProUGUI> texts = menu.GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.transform.parent.GetComponent<Button>() == null);
             screen.Append("  texts: ").Append(string.Join(", ", texts.Select(t => t.name + " \"" + t.text + "\""))).Append('\n');
         }
         return screen.ToString();

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using UnityEngine;
 
 namespace BrataRen.MenuSystem
@@ -13,23 +12,12 @@ namespace BrataRen.MenuSystem
 
         public void Appear(Action onCompleted)
         {
-            StartCoroutine(Transition(onCompleted));
+            Util.DelayedCall(duration, onCompleted);
         }
 
         public void Disappear(Action onCompleted)
         {
-            StartCoroutine(Transition(onCompleted));
-        }
-
-        private IEnumerator Transition(Action onCompleted)
-        {
-            float time = 0f;
-            while (time < duration)
-            {
-                yield return null;
-                time += Time.deltaTime;
-            }
-            onCompleted();
+            Util.DelayedCall(duration, onCompleted);
         }
     }
 }

@@ -40,7 +40,6 @@ namespace UnityEngine
                     component.RemapReferences(map);
                 }
             }
-            copy.RestoreActive(original);
             foreach (Object clone in map.Values)
             {
                 if (clone is MonoBehaviour behaviour)
@@ -128,9 +127,7 @@ namespace UnityEngine
             T component = new T();
             if (component is Transform newTransform)
             {
-                newTransform.TakePlaceOf(transform);
-                components.Remove(transform);
-                transform = newTransform;
+                ReplaceTransform(newTransform);
             }
             Attach(component);
             if (component is MonoBehaviour behaviour)
@@ -181,6 +178,14 @@ namespace UnityEngine
             }
         }
 
+        // Adding a RectTransform replaces the Transform, as in Unity.
+        private void ReplaceTransform(Transform newTransform)
+        {
+            newTransform.TakePlaceOf(transform);
+            components.Remove(transform);
+            transform = newTransform;
+        }
+
         private void Attach(Component component)
         {
             component.gameObject = this;
@@ -189,8 +194,9 @@ namespace UnityEngine
 
         internal GameObject CopyTree(Dictionary<Object, Object> map, Transform parent)
         {
+            // Its behaviours are registered, and so woken, only once the whole tree is copied.
             var copy = new GameObject(name);
-            copy.activeSelf = false;
+            copy.activeSelf = activeSelf;
             map[this] = copy;
             foreach (Component component in components)
             {
@@ -198,9 +204,7 @@ namespace UnityEngine
                 if (component is Transform original)
                 {
                     clone = (Transform)Activator.CreateInstance(original.GetType());
-                    ((Transform)clone).TakePlaceOf(copy.transform);
-                    copy.components.Remove(copy.transform);
-                    copy.transform = (Transform)clone;
+                    copy.ReplaceTransform((Transform)clone);
                     copy.transform.position = original.position;
                     copy.transform.localScale = original.localScale;
                 }
@@ -217,15 +221,6 @@ namespace UnityEngine
                 child.gameObject.CopyTree(map, copy.transform);
             }
             return copy;
-        }
-
-        internal void RestoreActive(GameObject original)
-        {
-            activeSelf = original.activeSelf;
-            for (int i = 0; i < original.transform.children.Count; i++)
-            {
-                transform.children[i].gameObject.RestoreActive(original.transform.children[i].gameObject);
-            }
         }
     }
 
