@@ -51,6 +51,10 @@ public static class Scene
         AddToggle(mainMenu.theme.gameObject);
         mainMenu.theme.gameObject.AddComponent<ToggleButtonColor>();
         AddToggle(menus.GetComponentsInChildren<SettingsMenu>(true)[0].sound.gameObject);
+        StorePopup store = menus.GetComponentsInChildren<StorePopup>(true)[0];
+        Group(store.removeAds, store.buyRemoveAds, store.removeAdsPrice);
+        Group(store.starterPack, store.buyStarterPack, store.starterPrice, store.timeRemaining);
+        Group(mainMenu.starterPack.gameObject, mainMenu.timeRemaining);
 
         MenuManager menuManager = menus.AddComponent<MenuManager>();
         Main main = mainObject.AddComponent<Main>();
@@ -102,6 +106,15 @@ public static class Scene
                     field.SetValue(owner, Add(child, field.FieldType));
                 }
             }
+        }
+    }
+
+    // Parts that sit inside a group in the scene, so that hiding the group hides them
+    private static void Group(GameObject group, params Component[] parts)
+    {
+        foreach (Component part in parts)
+        {
+            part.transform.SetParent(group.transform, false);
         }
     }
 

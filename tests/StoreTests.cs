@@ -14,6 +14,12 @@ public class StoreTests
         game.Relaunch();
     }
 
+    // the main menu's starter pack button, which shows the countdown as its label
+    private static bool StarterPackShown(Game game)
+    {
+        return game.Menu<MainMenu>().starterPack.gameObject.activeInHierarchy;
+    }
+
     [Fact]
     public void UnpaidPurchaseShowsCancelledAndGrantsNothing()
     {
@@ -21,6 +27,7 @@ public class StoreTests
         {
             game.Tap("removeAds");
             Assert.IsType<StorePopup>(game.Top());
+            Assert.Contains("buttons: close, buyRemoveAds\n", game.Show());
             game.Tap("buyRemoveAds");
             Assert.IsType<TransactionPopup>(game.Top());
             Assert.Equal("Cancelled", game.Menu<TransactionPopup>().infoText.text);
@@ -48,7 +55,7 @@ public class StoreTests
             Assert.Equal(11, GameServices.PowerupManager.GetPowerupCount(PowerupType.HAMMER));
             Assert.Equal(11, GameServices.PowerupManager.GetPowerupCount(PowerupType.FREEZE));
             Assert.Equal(2, GameServices.ScoreManager.ScoreMultiplier);
-            Assert.DoesNotContain("starterPack", game.Buttons());
+            Assert.False(StarterPackShown(game));
             GameServices.AdManager.SetRemoveAds(false);
             SimpleBus.PublishGameEvent(GameEvent.FETCH_PRODUCTS);
             game.host.Wait(0.5f);
@@ -61,17 +68,17 @@ public class StoreTests
     {
         using (var game = new Game())
         {
-            Assert.DoesNotContain("starterPack", game.Buttons());
+            Assert.False(StarterPackShown(game));
             game.Tap("play");
             game.Back();
             game.Relaunch();
-            Assert.Contains("starterPack", game.Buttons());
+            Assert.True(StarterPackShown(game));
             Assert.Contains(game.Menu<MainMenu>().timeRemaining.text, new[] { "2d 0h", "1d 23h" });
             GameServices.DB.SetLong("starterpacktimestamp", Util.GetTime() - TwoDays);
             game.host.Wait(31f);
-            Assert.DoesNotContain("starterPack", game.Buttons());
+            Assert.False(StarterPackShown(game));
             game.Relaunch();
-            Assert.DoesNotContain("starterPack", game.Buttons());
+            Assert.False(StarterPackShown(game));
         }
     }
 

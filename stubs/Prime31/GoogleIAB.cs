@@ -22,9 +22,7 @@ namespace Prime31
     {
         public enum GooglePurchaseState
         {
-            Purchased,
-            Canceled,
-            Refunded
+            Purchased
         }
 
         public string productId;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -119,14 +118,13 @@ namespace UnityEngine
         {
             public override bool CanConvert(Type objectType)
             {
-                return objectType == typeof(AudioClip) || objectType == typeof(Sprite);
+                return objectType == typeof(AudioClip);
             }
 
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
                 string path = (string)reader.Value;
-                MethodInfo load = typeof(Resources).GetMethod("Load").MakeGenericMethod(objectType);
-                return path == null ? null : load.Invoke(null, new object[] { path });
+                return path == null ? null : Load<AudioClip>(path);
             }
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
@@ -195,8 +193,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Downloads a URL in the background. file:// URLs are read from disk; where WWW_ROOT names a
-    /// folder, https://HOST/PATH is read from WWW_ROOT/HOST/PATH; otherwise the request goes out.
+    /// Downloads a URL in the background. Where WWW_ROOT names a folder, https://HOST/PATH is read
+    /// from WWW_ROOT/HOST/PATH; otherwise the request goes out.
     /// </summary>
     public class WWW
     {
@@ -230,10 +228,6 @@ namespace UnityEngine
         private static byte[] Fetch(string url)
         {
             var uri = new Uri(url);
-            if (uri.IsFile)
-            {
-                return File.ReadAllBytes(uri.LocalPath);
-            }
             string root = Environment.GetEnvironmentVariable("WWW_ROOT");
             if (!string.IsNullOrEmpty(root))
             {

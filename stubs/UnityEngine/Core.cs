@@ -38,11 +38,6 @@ namespace UnityEngine
         {
             return new Vector3(a.x * d, a.y * d, a.z * d);
         }
-
-        public override string ToString()
-        {
-            return "(" + x + ", " + y + ", " + z + ")";
-        }
     }
 
     public struct Color
@@ -112,7 +107,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         Escape
     }
 
@@ -218,11 +212,10 @@ namespace UnityEngine
 
         private bool playing;
         private float playingUntil;
-        private float oneShotUntil;
 
         public bool isPlaying
         {
-            get { return Time.time < oneShotUntil || (playing && clip != null && (loop || Time.time < playingUntil)); }
+            get { return playing && clip != null && (loop || Time.time < playingUntil); }
         }
 
         public void Play()
@@ -244,17 +237,13 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip oneShot)
         {
             Debug.Log("Sound: " + oneShot.name);
-            oneShotUntil = Math.Max(oneShotUntil, Time.time + oneShot.length);
         }
     }
 
     public class ParticleSystem : Component
     {
-        public int particleCount;
-
         public void Emit(int count)
         {
-            particleCount += count;
         }
     }
 }

@@ -15,7 +15,6 @@ namespace BrataRen.Framework.Services.Verification
 
     public class Receipt
     {
-        public Dictionary<string, string> fields;
     }
 
     public class Verifier
@@ -31,7 +30,7 @@ namespace BrataRen.Framework.Services.Verification
 
         public Receipt createReceiptFromDictionary(Dictionary<string, string> fields)
         {
-            return new Receipt { fields = new Dictionary<string, string>(fields) };
+            return new Receipt();
         }
 
         public string GetApiUrl()
