@@ -14,12 +14,13 @@ public static class Scene
     {
         typeof(MainMenu), typeof(LevelsMenu), typeof(InGameMenu), typeof(LevelInGameMenu), typeof(SettingsMenu),
         typeof(SplashScreen), typeof(StorePopup), typeof(TransactionPopup), typeof(PausePopup), typeof(TutorialPopup),
-        typeof(RewardPopup)
+        typeof(RewardPopup), typeof(CrossPromoPopup)
     };
 
     private static readonly Type[] Popups =
     {
-        typeof(StorePopup), typeof(TransactionPopup), typeof(PausePopup), typeof(TutorialPopup), typeof(RewardPopup)
+        typeof(StorePopup), typeof(TransactionPopup), typeof(PausePopup), typeof(TutorialPopup), typeof(RewardPopup),
+        typeof(CrossPromoPopup)
     };
 
     /// <summary>Unloads what ran before, then loads the scene with saved data in saveFolder.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using BrataRen.CrossPromo;
+using BrataRen.MenuSystem;
 using Xunit;
 
 public class CrossPromoTests
@@ -69,6 +70,28 @@ public class CrossPromoTests
                 Assert.Equal(new[] { "com.example.stored" }, GameServices.CrossPromoManager.GetCrossPromoDatas().Select(d => d.appID));
                 Assert.Equal(stored, GameServices.DB.GetString("crosspromodata"));
                 Assert.True(CrossPromoUtils.IsVideoExist("com.example.stored"));
+            }
+        });
+    }
+
+    [Fact]
+    public void PromoShowsTheBundledImageThenTheDownloadedVideoOnceALaunch()
+    {
+        WithCdn(cdn =>
+        {
+            File.WriteAllText(Path.Combine(cdn, "crossPromo.json"), "[" + Entry("com.example.newgame") + "]");
+            File.WriteAllText(Path.Combine(cdn, "videos/com.example.newgame.mp4"), "video");
+            using (var game = new Game(false))
+            {
+                game.host.Wait(3f);
+                CrossPromoPopup promo = Assert.IsType<CrossPromoPopup>(game.Top());
+                Assert.Equal("com.example.colorjump", promo.image.sprite.name);
+                Assert.False(promo.videoPlayer.gameObject.activeSelf);
+                game.Tap("close");
+                game.PlayPastTutorial();
+                game.Back();
+                Assert.IsType<MainMenu>(game.Top());
+                Assert.Contains("Video: " + CrossPromoUtils.GetVideoPath("com.example.newgame"), Game.Log(game.Relaunch));
             }
         });
     }

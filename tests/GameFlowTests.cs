@@ -7,6 +7,17 @@ using Xunit;
 public class GameFlowTests
 {
     [Fact]
+    public void UiAndOfferActionsAreWrittenToTheAnalyticsLog()
+    {
+        using (var game = new Game())
+        {
+            Assert.Contains("[Analytics] main_menu play", Game.Log(game.PlayPastTutorial));
+            game.Back();
+            Assert.Contains("[Analytics] starterpack visible ", Game.Log(game.Relaunch));
+        }
+    }
+
+    [Fact]
     public void SecondChanceRollsTheTowerBackOncePerGame()
     {
         using (var game = new Game())

@@ -27,7 +27,7 @@ public sealed class Game : IDisposable
         Launch();
         if (toMainMenu)
         {
-            host.Wait(3f);
+            ToMainMenu();
         }
     }
 
@@ -44,7 +44,17 @@ public sealed class Game : IDisposable
     {
         Engine.Quit();
         Launch();
+        ToMainMenu();
+    }
+
+    // the splash hands over to the main menu; back closes the cross-promotion over it
+    private void ToMainMenu()
+    {
         host.Wait(3f);
+        if (Top() is CrossPromoPopup)
+        {
+            Back();
+        }
     }
 
     public string Show()

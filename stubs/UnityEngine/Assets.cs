@@ -202,7 +202,16 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            download = Task.Run(() => Fetch(url));
+            // the WWW_ROOT folder is on this machine: its read is done at once; a network request runs in the background
+            download = new Task<byte[]>(() => Fetch(url));
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WWW_ROOT")))
+            {
+                download.Start();
+            }
+            else
+            {
+                download.RunSynchronously();
+            }
         }
 
         public bool isDone

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UI and TextMesh Pro (not the real packages): buttons, images, texts,
-// scroll rects and canvas groups hold their state; nothing is drawn.
+// Stand-in for Unity's UI, TextMesh Pro and video player (not the real packages): buttons, images,
+// texts, scroll rects and canvas groups hold their state; nothing is drawn or played.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -93,5 +93,19 @@ namespace TMPro
     public class TextMeshProUGUI : Component
     {
         public string text = "";
+    }
+}
+
+namespace UnityEngine.Video
+{
+    public class VideoPlayer : Component
+    {
+        public string url;
+
+        /// <summary>Writes the video to the log as `Video: URL`.</summary>
+        public void Play()
+        {
+            Debug.Log("Video: " + url);
+        }
     }
 }

@@ -24,11 +24,15 @@ namespace BrataRen.PaintTower.Analytics {
 		public void Start(){
 			SimpleBus.SubscribeGameEvent(GameEvent.START_GAME, OnStartGame);
 			SimpleBus.SubscribeGameEvent(GameEvent.END_GAME, OnEndGame);
+			SimpleBus.SubscribeGameEvent(GameEvent.UI_ACTION, OnUIAction);
+			SimpleBus.SubscribeGameEvent(GameEvent.OFFER_ACTION, OnOfferAction);
 		}
 
 		public void Destroy(){
 			SimpleBus.UnSubscribeGameEvent(GameEvent.START_GAME, OnStartGame);
 			SimpleBus.UnSubscribeGameEvent(GameEvent.END_GAME, OnEndGame);
+			SimpleBus.UnSubscribeGameEvent(GameEvent.UI_ACTION, OnUIAction);
+			SimpleBus.UnSubscribeGameEvent(GameEvent.OFFER_ACTION, OnOfferAction);
 		}
 		#endregion
 
@@ -46,6 +50,16 @@ namespace BrataRen.PaintTower.Analytics {
 
 		private void OnEndGame(Dictionary<string, object> data){
 			GGLogger.GetLogWriter("Analytics").Info("Game " + GetGameIndex() + " " + data["type"] + " after " + gameDuration.GetDuration().ToString("0.0") + " s");
+		}
+
+		// a button tapped on a screen
+		private void OnUIAction(Dictionary<string, object> data){
+			GGLogger.GetLogWriter("Analytics").Info(data["screen"] + " " + data["type"]);
+		}
+
+		// an offer seen, tapped, bought or expired, with the seconds it still had
+		private void OnOfferAction(Dictionary<string, object> data){
+			GGLogger.GetLogWriter("Analytics").Info(data["offer_name"] + " " + data["type"] + " " + ((double)data["cooldown"]).ToString("0") + " s");
 		}
 	}
 
