@@ -56,6 +56,8 @@ public class DataTests
             Assert.True(saved[4].isUnlocked);
             Assert.False(saved[5].isUnlocked);
             Assert.Contains("lastLevelId \"3/99\"", game.Show());
+            GameServices.LevelDataManager.UnlockFirstXLevels(4);
+            Assert.Equal(2, saved[3].starCount);
         }
     }
 

@@ -66,6 +66,29 @@ public class MenuTests
     }
 
     [Fact]
+    public void MenusWithoutTransitionsAppearAndDisappearAtOnce()
+    {
+        using (var game = new Game())
+        {
+            foreach (Menu menu in game.main.menuManager.GetAll())
+            {
+                Object.Destroy(menu.GetComponent<TransitionController>());
+            }
+            game.host.Wait(Engine.FrameStep);
+            foreach (Menu menu in game.main.menuManager.GetAll())
+            {
+                menu.Initialize(game.main.menuManager);
+            }
+            game.Tap("removeAds");
+            game.Back();
+            Assert.False(game.Menu<StorePopup>().gameObject.activeSelf);
+            game.Tap("play");
+            Assert.False(game.Menu<MainMenu>().gameObject.activeSelf);
+            Assert.IsType<TutorialPopup>(game.Top());
+        }
+    }
+
+    [Fact]
     public void ThemeToggleIsKeptAcrossRuns()
     {
         using (var game = new Game())
@@ -157,6 +180,10 @@ public class MenuTests
             Assert.Equal(0f, bar.fillAmount);
             game.host.Wait(1.5f);
             Assert.Equal(1f / 3f, bar.fillAmount, 3);
+            Object.Destroy(game.Menu<LevelInGameMenu>().gameObject);
+            game.host.Wait(Engine.FrameStep);
+            Game.ReachLine();
+            Assert.Equal(1, Pools.sharedInstance.game.level.starCount);
         }
     }
 }

@@ -60,6 +60,9 @@ namespace BrataRen.MenuSystem
             GameServices.AnimationManager.OnAnimationStateChanged -= OnAnimationStateChanged;
             // Also removed here in case the object is destroyed while still shown, when
             // OnAfterDisappear never ran.
+            SimpleBus.UnSubscribeGameEvent(GameEvent.LINE_REACHED, OnLineReached);
+            SimpleBus.UnSubscribeGameEvent(GameEvent.TUTORIAL, OnTutorialStep);
+            SimpleBus.UnSubscribeGameEvent(GameEvent.TUTORIAL_DONE, OnTutorialDone);
             SimpleBus.UnSubscribeGameEvent(GameEvent.PIECE_COUNT, OnInputPieceCountChanged);
         }
 

@@ -139,6 +139,7 @@ namespace BrataRen.MenuSystem
             level.onClick.RemoveAllListeners();
 
             GameServices.ScoreManager.OnHighScoreChanged -= OnHighScoreChanged;
+            SimpleBus.UnSubscribeGameEvent(GameEvent.UPDATE_STORE_UI, OnUpdateUI);
         }
 
         protected override void InitBeforeEnable()

@@ -58,6 +58,10 @@ namespace BrataRen.MenuSystem
                     OnTransitionCompleted(id, true);
                 });
             }
+            if (transitionControllerCheckList.Count == 0)
+            {
+                OnTransitionCompleted(0, true);
+            }
         }
 
         internal void OnWillDisappear(Action OnDisappearCompleted = null)
@@ -74,6 +78,10 @@ namespace BrataRen.MenuSystem
                 {
                     OnTransitionCompleted(id, false);
                 });
+            }
+            if (transitionControllerCheckList.Count == 0)
+            {
+                OnTransitionCompleted(0, false);
             }
         }
 

@@ -49,7 +49,7 @@ namespace BrataRen.MenuSystem
 
         private Menu Get<T>() where T : Menu
         {
-            return menus.OfType<T>().First();
+            return menus.OfType<T>().FirstOrDefault();
         }
 
         public void Present<T>(bool waitAnimationEnd = false) where T : Menu

@@ -212,7 +212,7 @@ namespace BrataRen.PaintTower
 
 		private void HandleBannerShown(AdEvent e, AdEventData data)
 		{
-			CancelDelayedRewardedVideoLoad ();
+			CancelDelayedBannerLoad ();
 
 			bannerFirstTimeLoaded = true;
 		}

@@ -128,7 +128,7 @@ namespace BrataRen.PaintTower {
 				if(levelDatas.ContainsKey(i)){
 					LevelData levelData = levelDatas[i];
 					levelData.isUnlocked = true;
-					levelData.starCount = 1;
+					levelData.starCount = System.Math.Max(levelData.starCount, 1);
 					levelDatas[levelData.levelId] = levelData;
 				}
 			}

@@ -97,8 +97,7 @@ namespace BrataRen.PaintTower{
 
         /// <summary>
         /// Copies the current power-ups into the snapshot each time a line is reached in single
-        /// mode. The PowerupData values go in as they are, so the used-id lists may be shared if
-        /// PowerupData is a class.
+        /// mode, each with its own copy of the used-id list.
         /// </summary>
         public void OnLineReached(Dictionary<string, object> data){
             if (GameMode.SINGLE.Equals(Main.Instance.GetGameMode()))
@@ -107,7 +106,9 @@ namespace BrataRen.PaintTower{
 				List<PowerupType> powerupTypes = new List<PowerupType>(powerups.Keys);
 				foreach (PowerupType type in powerupTypes)
                 {
-                    rewardTowerPowerups.Add(type, powerups[type]);
+                    PowerupData powerupData = powerups[type];
+                    powerupData.usedPieceIds = new List<int>(powerupData.usedPieceIds);
+                    rewardTowerPowerups.Add(type, powerupData);
                 }
             }
         }
@@ -120,7 +121,9 @@ namespace BrataRen.PaintTower{
             List<PowerupType> powerupTypes = new List<PowerupType>(rewardTowerPowerups.Keys);
             foreach (PowerupType type in powerupTypes)
             {
-                powerups.Add(type, rewardTowerPowerups[type]);
+                PowerupData powerupData = rewardTowerPowerups[type];
+                powerupData.usedPieceIds = new List<int>(powerupData.usedPieceIds);
+                powerups.Add(type, powerupData);
             }
             SavePowerupData();
         }

@@ -234,7 +234,7 @@ namespace UnityEngine
             playing = false;
         }
 
-        public void PlayOneShot(AudioClip oneShot)
+        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f)
         {
             Debug.Log("Sound: " + oneShot.name);
         }

@@ -39,7 +39,7 @@ namespace BrataRen.Framework.Services.AudioService{
 
 				if (clip != null) { // If found
 					if (pitch == 1 && !isLooping) { // If playing with normal pitch
-						audioSources[0].PlayOneShot (clip); // Play with first primary audiosource
+						audioSources[0].PlayOneShot (clip, volume); // Play with first primary audiosource
 						return; // Exit method
 					} else {
 						AudioSource audioSource = GiveSource (); // Get empty audiosource
