@@ -17,7 +17,7 @@ namespace BrataRen.PaintTower {
 		#region IPROVIDER
 		public void Awake(){
             // load game data from db
-            LoadTowerData();
+            LoadLevelDatas();
         }
 
 		public void Start(){
@@ -33,7 +33,7 @@ namespace BrataRen.PaintTower {
 		/// When stored data exists, it is used exactly as saved, so the level count comes from the
 		/// save rather than from FillInitialData.
 		/// </summary>
-		public void LoadTowerData(){
+		public void LoadLevelDatas(){
 			//RESTORE DATA
 			if(GameServices.DB.HasKey("levels")) {
 				string levels = GameServices.DB.GetString("levels", string.Empty);
@@ -106,7 +106,7 @@ namespace BrataRen.PaintTower {
 				// previous level data star count is less than current level star count update use this level data
 				if(levelData.starCount > levelDatas[levelData.levelId].starCount){
 					levelDatas[levelData.levelId] = levelData;
-					if(levelDatas.ContainsKey(levelData.levelId + 1) && levelDatas.ContainsKey(levelData.levelId+1)){
+					if(levelDatas.ContainsKey(levelData.levelId + 1)){
 						LevelData nextLevelData = levelDatas[levelData.levelId + 1];
 						// LevelData is assigned back to the dictionary after changing it, which
 						// matters if LevelData is a struct.
