@@ -219,8 +219,8 @@ namespace BrataRen.MenuSystem
             Vector3 vectorEnd = new Vector3(starProgress.transform.position.x, starProgress.transform.position.y - predefinedHeight, starProgress.transform.position.z);
             // Control point between 2 and 4 units to the right of the start (int Random.Range
             // excludes 5) and one unit lower, which bends the path.
-            Vector3 voEnd = new Vector3(star.transform.position.x + Random.Range(2, 5), star.transform.position.y - 1, star.transform.position.z);
-            SceneAttachment.AttachCoroutine(LerpBezierPosition(star.transform, 1.2f, vectorEnd, voEnd,
+            Vector3 controlPoint = new Vector3(star.transform.position.x + Random.Range(2, 5), star.transform.position.y - 1, star.transform.position.z);
+            SceneAttachment.AttachCoroutine(LerpBezierPosition(star.transform, 1.2f, vectorEnd, controlPoint,
                 star.transform.position));
         }
 

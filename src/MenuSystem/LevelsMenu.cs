@@ -80,7 +80,7 @@ namespace BrataRen.MenuSystem
                 int checkPointRemainder = GameServices.LevelDataManager.GetLastLevelId() % 3;
                 // Rows of three, 33 rows over the scroll range: level 30 gives (30 - 0) / 3 / 33 ≈
                 // 0.30, so the target is about 0.70 from the bottom.
-                float anchorPosCheck = ((float)GameServices.LevelDataManager.GetLastLevelId() - (float)checkPointRemainder) / 3f / (float)33;
+                float anchorPosCheck = (GameServices.LevelDataManager.GetLastLevelId() - checkPointRemainder) / 3f / 33f;
                 // Scroll time grows 0.02s per level, capped at 0.2s from level 10 on.
                 float time = Mathf.Min(0.02f * GameServices.LevelDataManager.GetLastLevelId(),0.2f);
                 SceneAttachment.AttachCoroutine(LerpverticalNormalizedPosition(scrollRect, time, (1f- anchorPosCheck)));
@@ -105,9 +105,9 @@ namespace BrataRen.MenuSystem
             Dictionary<int, PaintTower.LevelData> levels = GameServices.LevelDataManager.GetLevelDatas();
             for (int i = 1; i < 100; i++)
             {
-                var data1 = levels[i];
-                levelButtons[i].levelButton.interactable = data1.isUnlocked;
-                levelButtons[i].starFillImage.fillAmount = data1.starCount / 3f;
+                var levelData = levels[i];
+                levelButtons[i].levelButton.interactable = levelData.isUnlocked;
+                levelButtons[i].starFillImage.fillAmount = levelData.starCount / 3f;
                 levelButtons[i].UpdateButtonVisual();
             }
         }

@@ -36,8 +36,7 @@ namespace BrataRen.MenuSystem
                 updateTime += Time.deltaTime;
                 if (updateTime > 0.5f)
                 {
-                    var fillamount = fillImage.fillAmount;
-                    if (fillamount > 0.9f)
+                    if (fillImage.fillAmount > 0.9f)
                     {
                         fillImage.fillAmount = 0.2f;
                     }
